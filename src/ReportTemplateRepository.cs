@@ -64,8 +64,6 @@ namespace evrilix.Reporting.ReportServerIntegration
             else
             {
                 itemToUpdate = _repositoryProxy.NewItem(itemFromLL.InternalID, itemFromLL.Type);
-                // Cached before saving, so a failed save still leaves the new item in the cache.
-                _items.Add(itemToUpdate.ItemId, itemToUpdate);
             }
 
             itemToUpdate.Descriptor = itemFromLL.Descriptor;
@@ -86,6 +84,8 @@ namespace evrilix.Reporting.ReportServerIntegration
             }
 
             Task.Run(() => itemToUpdate.SavePropertiesAndContentAsync(content)).GetAwaiter().GetResult();
+            // Cached only after the save succeeds, so a failed save leaves no new item behind.
+            _items[itemToUpdate.ItemId] = itemToUpdate;
         }
 
         public void DeleteItem(string id)
@@ -124,7 +124,8 @@ namespace evrilix.Reporting.ReportServerIntegration
             EnsureHasLoadedItems();
             if (_items.TryGetValue(id, out item))
             {
-                Task.Run(() => item.GetContentStreamAsync()).GetAwaiter().GetResult().CopyTo(destinationStream);
+                using var contentStream = Task.Run(() => item.GetContentStreamAsync()).GetAwaiter().GetResult();
+                contentStream.CopyTo(destinationStream);
                 return;
             }
 
