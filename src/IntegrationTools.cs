@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 
 namespace evrilix.Reporting.ReportServerIntegration
 {
-    static public class IntegrationTools
+    public static class IntegrationTools
     {
         public static async Task<DataSource> CreateDataSourceFromDataProvider(string dataSourceName, IDataProvider dataProvider, IReportServerClient client)
         {
