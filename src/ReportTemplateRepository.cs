@@ -103,7 +103,7 @@ namespace evrilix.Reporting.ReportServerIntegration
         public IEnumerable<RepositoryItem> GetAllItems()
         {
             EnsureHasLoadedItems();
-            return _items.Values.Select(item => new RepositoryItemWrapper(item) as RepositoryItem);
+            return _items.Values.Select(item => new RepositoryItemWrapper(item));
         }
 
         public RepositoryItem GetItem(string id)
@@ -118,7 +118,7 @@ namespace evrilix.Reporting.ReportServerIntegration
             return null;
         }
 
-        public void LoadItem(string id, Stream destinationStream, System.Threading.CancellationToken cancelToken)
+        public void LoadItem(string id, Stream destinationStream, CancellationToken cancelToken)
         {
             TemplateRepositoryItem item;
             EnsureHasLoadedItems();
